@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Dynamo.Controls;
-using Dynamo.Engine;
 using Dynamo.Graph;
 using Dynamo.Graph.Nodes;
 using Dynamo.Models;
-using Dynamo.Utilities;
 using Dynamo.Wpf;
 using ProtoCore.AST.AssociativeAST;
 using DSCore;

@@ -10,7 +10,6 @@ using Dynamo.Graph;
 using Dynamo.Graph.Nodes;
 using Dynamo.Models;
 using ProtoCore.AST.AssociativeAST;
-using Dynamo.Utilities;
 
 namespace Tallavik.DS.Common
 {

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Resources;
 using System.Windows.Controls.Primitives;
 using Dynamo.Graph.Nodes;
-using Dynamo.Utilities;
 using Dynamo.UI;
 using Dynamo.ViewModels;
 

@@ -9,7 +9,6 @@ using System;
 using System.Windows.Resources;
 using System.Windows.Controls.Primitives;
 using Dynamo.Graph.Nodes;
-using Dynamo.Utilities;
 using Dynamo.Nodes;
 namespace Tallavik.DS.Common
 {
