@@ -87,6 +87,7 @@ namespace Tallavik.DS.Common
             if (SelectedIndex != -1 && Items.Count > 0)
             {
                 var varSetter = (Items[SelectedIndex].Item as SetVar);
+                _tempVar = varSetter.VarObj;
 
                 functionCall = GlobalVars.BuildOutputFromSetterObj(inputAstNodes, functionCall, varSetter.VarObj);
             }
