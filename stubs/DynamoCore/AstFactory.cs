@@ -11,35 +11,17 @@ namespace ProtoCore.AST.AssociativeAST
     {
     }
 
-    public class IdentifierNode : AssociativeNode
-    {
-        private readonly string _name;
-
-        public IdentifierNode(string name)
-        {
-            _name = name;
-        }
-
-        public override string ToString()
-        {
-            return _name;
-        }
-    }
-
     /// <summary>
-    /// A null, bool, number or string literal: its value and the way DesignScript writes it.
+    /// An identifier or a null, bool, number or string literal, kept as DesignScript writes it.
     /// </summary>
-    public class LiteralNode : AssociativeNode
+    public class CodeNode : AssociativeNode
     {
         private readonly string _code;
 
-        public LiteralNode(object value, string code)
+        public CodeNode(string code)
         {
-            Value = value;
             _code = code;
         }
-
-        public object Value { get; }
 
         public override string ToString()
         {
@@ -90,17 +72,17 @@ namespace ProtoCore.AST.AssociativeAST
 
         public static AssociativeNode BuildNullNode()
         {
-            return new LiteralNode(null, "null");
+            return new CodeNode("null");
         }
 
         public static AssociativeNode BuildBooleanNode(bool value)
         {
-            return new LiteralNode(value, value ? "true" : "false");
+            return new CodeNode(value ? "true" : "false");
         }
 
         public static AssociativeNode BuildIntNode(long value)
         {
-            return new LiteralNode(value, value.ToString(CultureInfo.InvariantCulture));
+            return new CodeNode(value.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -109,12 +91,12 @@ namespace ProtoCore.AST.AssociativeAST
         public static AssociativeNode BuildDoubleNode(double value)
         {
             var code = value.ToString("R", CultureInfo.InvariantCulture);
-            return new LiteralNode(value, code.All(c => char.IsDigit(c) || c == '-') ? code + ".0" : code);
+            return new CodeNode(code.All(c => char.IsDigit(c) || c == '-') ? code + ".0" : code);
         }
 
         public static AssociativeNode BuildStringNode(string value)
         {
-            return new LiteralNode(value, "\"" + value + "\"");
+            return new CodeNode("\"" + value + "\"");
         }
 
         /// <summary>

@@ -168,7 +168,7 @@ namespace Dynamo.Graph.Nodes
 
         public AssociativeNode GetAstIdentifierForOutputIndex(int outputIndex)
         {
-            return new IdentifierNode(string.Format("var_{0}_{1}", _id, outputIndex));
+            return new CodeNode(string.Format("var_{0}_{1}", _id, outputIndex));
         }
 
         /// <summary>

@@ -177,7 +177,9 @@ namespace Tallavik.DS.Common.Tests
             Assert.Equal("width", loaded.VarName);
 
             var element = doc.CreateElement("SetVar");
-            element.AppendChild(doc.CreateElement(typeof(string).FullName)).Attributes.Append(doc.CreateAttribute("value")).Value = "height";
+            var name = doc.CreateElement(typeof(string).FullName);
+            name.SetAttribute("value", "height");
+            element.AppendChild(name);
             loaded.Deserialize(element, SaveContext.File);
             Assert.Equal("height", loaded.VarName);
         }
