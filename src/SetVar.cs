@@ -186,13 +186,17 @@ namespace Tallavik.DS.Common
 
         /// <summary>
         /// Reads the value straight from the upstream node model, so only the listed input node
-        /// types produce a value; any other upstream node leaves VarObj null and the node is not
-        /// registered.
+        /// types produce a value; any other upstream node leaves VarObj null and the node is
+        /// unregistered.
         /// </summary>
         void SetValue()
         {
             VarObj = null;
-            if (_objNode == null || string.IsNullOrEmpty(VarName)) return;
+            if (_objNode == null || string.IsNullOrEmpty(VarName))
+            {
+                GlobalVars.Del(this);
+                return;
+            }
             if (_objNode is BoolSelector)
             {
                 var selNode = (BoolSelector)_objNode;
@@ -229,9 +233,11 @@ namespace Tallavik.DS.Common
                 VarObj = selNode.Value;
             }
 
-            // A setter is registered only once it has both a name and a recognized value.
+            // A setter is registered only while it has both a name and a recognized value.
             if (VarObj != null)
                 GlobalVars.Set(this);
+            else
+                GlobalVars.Del(this);
 
             RaisePropertyChanged("Desc");
             

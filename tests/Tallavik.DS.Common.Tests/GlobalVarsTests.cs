@@ -92,6 +92,11 @@ namespace Tallavik.DS.Common.Tests
         {
             Setter("", new IntegerSlider { Value = 1 });
             Setter("other", new ForceChildsEval());
+            var cleared = Setter("cleared", new IntegerSlider { Value = 2 });
+            cleared.VarName = "";
+            cleared.UpdateName();
+            var rewired = Setter("rewired", new IntegerSlider { Value = 3 });
+            new ConnectorModel(Add(new ForceChildsEval()).OutPorts[0], rewired.InPorts[0]);
 
             Assert.Empty(GlobalVars.Setters);
         }
