@@ -42,8 +42,7 @@ namespace Tallavik.DS.Common
             var assign = AstFactory.BuildAssignment(
                 GetAstIdentifierForOutputIndex(0),
                 inputAstNodes[0]);
-            IEnumerable<AssociativeNode> res = new[] { assign };
-            return res;
+            return new[] { assign };
         }
     }
 
