@@ -199,38 +199,32 @@ namespace Tallavik.DS.Common
             }
             if (_objNode is BoolSelector)
             {
-                var selNode = (BoolSelector)_objNode;
-                VarObj = selNode.Value;
+                VarObj = ((BoolSelector)_objNode).Value;
             }
             else
-            if (_objNode is global::CoreNodeModels.Input.String)
+            if (_objNode is CoreNodeModels.Input.String)
             {
-                var selNode = (global::CoreNodeModels.Input.String)_objNode;
-                VarObj = selNode.Value;
+                VarObj = ((CoreNodeModels.Input.String)_objNode).Value;
             }
             else
             if (_objNode is IntegerSlider)
             {
-                var selNode = (IntegerSlider)_objNode;
-                VarObj = selNode.Value;
+                VarObj = ((IntegerSlider)_objNode).Value;
             }
             else
             if (_objNode is DoubleInput)
             {
-                var selNode = (DoubleInput)_objNode;
-                VarObj = selNode.Value;
+                VarObj = ((DoubleInput)_objNode).Value;
             }
             else
             if (_objNode is DoubleSlider)
             {
-                var selNode = (DoubleSlider)_objNode;
-                VarObj = selNode.Value;
+                VarObj = ((DoubleSlider)_objNode).Value;
             }
             else
             if (_objNode is CoreNodeModels.Input.DateTime)
             {
-                var selNode = (CoreNodeModels.Input.DateTime)_objNode;
-                VarObj = selNode.Value;
+                VarObj = ((CoreNodeModels.Input.DateTime)_objNode).Value;
             }
 
             // A setter is registered only while it has both a name and a recognized value.
