@@ -61,11 +61,11 @@ namespace Tallavik.DS.Common
         /// <summary>
         /// The event fires only when the node was registered.
         /// </summary>
-        public static void Del(SetVar varName)
+        public static void Del(SetVar node)
         {
-            if (Setters.Contains(varName))
+            if (Setters.Contains(node))
             {
-                Setters.Remove(varName);
+                Setters.Remove(node);
                 OnVarsDeleted();
             }
         }
@@ -96,14 +96,14 @@ namespace Tallavik.DS.Common
             // and Kind are dropped.
             if (varObj is System.DateTime)
             {
-                System.DateTime _varObj = (System.DateTime)varObj;
-                var year = AstFactory.BuildIntNode(_varObj.Year);
-                var month = AstFactory.BuildIntNode(_varObj.Month);
-                var day = AstFactory.BuildIntNode(_varObj.Day);
-                var hour = AstFactory.BuildIntNode(_varObj.Hour);
-                var minute = AstFactory.BuildIntNode(_varObj.Minute);
-                var second = AstFactory.BuildIntNode(_varObj.Second);
-                var millisecond = AstFactory.BuildIntNode(_varObj.Millisecond);
+                System.DateTime dateTime = (System.DateTime)varObj;
+                var year = AstFactory.BuildIntNode(dateTime.Year);
+                var month = AstFactory.BuildIntNode(dateTime.Month);
+                var day = AstFactory.BuildIntNode(dateTime.Day);
+                var hour = AstFactory.BuildIntNode(dateTime.Hour);
+                var minute = AstFactory.BuildIntNode(dateTime.Minute);
+                var second = AstFactory.BuildIntNode(dateTime.Second);
+                var millisecond = AstFactory.BuildIntNode(dateTime.Millisecond);
                 functionCall =
                     AstFactory.BuildFunctionCall<int, int, int, int, int, int, int, System.DateTime>(
                     DSCore.DateTime.ByDateAndTime, new List<AssociativeNode>{year,month,day,hour,minute,second,millisecond });
@@ -250,9 +250,9 @@ namespace Tallavik.DS.Common
         protected override void SerializeCore(XmlElement element, SaveContext context)
         {
             base.SerializeCore(element, context);
-            var _name = element.OwnerDocument.CreateElement(typeof(string).FullName);
-            _name.InnerText = VarName;
-            element.AppendChild(_name);
+            var nameElement = element.OwnerDocument.CreateElement(typeof(string).FullName);
+            nameElement.InnerText = VarName;
+            element.AppendChild(nameElement);
         }
 
         protected override void DeserializeCore(XmlElement nodeElement, SaveContext context)
